@@ -1,0 +1,33 @@
+using System;
+using System.Windows.Data;
+
+namespace WizardBA
+{
+    /// <summary>
+    /// One-way converter that passes a bool through unchanged. It throws if the target is not bool,
+    /// and a null or non-bool value fails at the cast.
+    /// </summary>
+    [ValueConversion(typeof(bool), typeof(bool))]
+    public class BoolConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            // Check to see if the binding target is a boolean object
+            if (targetType != typeof(bool))
+            {
+                throw new InvalidOperationException("The target must be a boolean");
+            }
+
+            // Pass the value of the bound ViewModel through unchanged
+            return (bool)value;
+        }
+
+        /// <summary>
+        /// Not supported, so bindings using this converter must be one-way.
+        /// </summary>
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+}
