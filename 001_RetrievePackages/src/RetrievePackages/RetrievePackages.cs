@@ -117,6 +117,12 @@ namespace RetrievePackages
 					}
 					#endregion URL
 
+					string serverUrl = Environment.GetEnvironmentVariable("FOTA_SERVER_URL");
+					if (!string.IsNullOrEmpty(serverUrl))
+					{
+						FOTAServerURL = serverUrl.TrimEnd('/') + new Uri(FOTAServerURL).PathAndQuery;
+					}
+
 					DownloadedFileName = currentFolder + FileName;
 					ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
@@ -153,6 +159,10 @@ namespace RetrievePackages
 							// Create the initial request. 
 							HttpWebRequest oWebRequest = (HttpWebRequest)WebRequest.Create(FOTAServerURL);
 							oWebRequest.ReadWriteTimeout = READWRITETIMEOUT;
+							if (ProxyConfig.UseProxy)
+							{
+								oWebRequest.Proxy = ProxyConfig.Proxy;
+							}
 
 							// Check for local file. 
 							FileInfo oFileInfo = new FileInfo(DownloadedFileName);
@@ -280,6 +290,8 @@ namespace RetrievePackages
 				{
 					args =
 					  "SITENAME=\"" + (options?.SiteName ?? Constants.DefaultSiteName).Replace("\"", "\"\"") + "\" " +
+					  "IPADDRESS=\"" + (options?.IpAddress ?? Constants.DefaultIPAddress).Replace("\"", "\"\"") + "\" " +
+					  "ASSIGNEDPORT=\"" + (options?.AssignedPort ?? Constants.DefaultAssignedPort).Replace("\"", "\"\"") + "\" " +
 					  "COMPANYFOLDER=\"" + (options?.DestinationLocation ?? Constants.DefaultCompanyFolder).Replace("\"", "\"\"") + "\" " +
 					  (options.InstallComKit ? "ENABLE_FEATURE_COMMISSIONING=1 " : "") +
 					  (options.UninstallComKit ? "ENABLE_FEATURE_COMMISSIONING=0 " : "") +
