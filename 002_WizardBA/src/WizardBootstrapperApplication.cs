@@ -6,6 +6,9 @@ using WizardBA.Models;
 using WizardBA.ViewModels;
 using WizardBA.Views;
 
+// Burn's managed host creates this class, from the assembly that BootstrapperCore.config names.
+[assembly: BootstrapperApplication(typeof(WizardBA.WizardBootstrapperApplication))]
+
 namespace WizardBA
 {
     /// <summary>
