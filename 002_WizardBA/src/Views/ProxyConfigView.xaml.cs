@@ -20,5 +20,14 @@ namespace WizardBA.Views
             // Every binding in ProxyConfigView.xaml resolves against this view model.
             DataContext = viewModel;
         }
+
+        /// <summary>
+        /// PasswordBox.Password is not a dependency property, so it cannot be bound; each change is
+        /// copied to the view model here.
+        /// </summary>
+        private void PasswordText_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            viewModel.ProxyPassword = PasswordText.Password;
+        }
     }
 }
