@@ -80,10 +80,12 @@ namespace WizardBA.ViewModels
         public SiteInformationViewModel(BootstrapperApplicationModel model)
         {
             Model = model;
-            // If reading the sites fails, the error is logged and Sites stays null.
+            // If reading the sites fails, the error is logged and Sites stays null. An installed
+            // SensorView's site is selected, so a modify keeps it.
             try
             {
                 this.Sites = serverManager.Sites;
+                FindInstalledWebApp();
             }
             catch (Exception e)
             {
