@@ -7,7 +7,6 @@ namespace RetrievePackages.Tests
     public class InstallTests : IDisposable
     {
         private const string SensorViewDev = "/v1/updates/SensorView/Dev/svsetup/app_package/latest/SensorView.Installer-dev.msi";
-        private const string SensorViewStable = "/v1/updates/SensorView/Stable/svsetup/app_package/latest/SensorView.Installer-stable.msi";
         private const string TransporterTesting = "/v1/updates/odin/Testing/Transporter/app_package/latest/Transporter.msi";
 
         private readonly StandIns standIns = new StandIns();
@@ -34,7 +33,7 @@ namespace RetrievePackages.Tests
         [Fact]
         public void InstallsTransporterBesideSensorViewWithTheChosenFeaturesAndSite()
         {
-            standIns.Serve(SensorViewStable, StandIns.StandInMsi("SensorView.msi"));
+            standIns.Serve(StandIns.SensorViewStable, StandIns.StandInMsi("SensorView.msi"));
             standIns.Serve(TransporterTesting, StandIns.StandInMsi("Transporter.msi"));
 
             Assert.Equal(0, standIns.Run("--install-transporter", "--transporter-update-channel", "Testing",
@@ -66,7 +65,7 @@ namespace RetrievePackages.Tests
         [Fact]
         public void APackageThatMsiexecCannotInstallEndsWithAnError()
         {
-            standIns.Serve(SensorViewStable, "not a package");
+            standIns.Serve(StandIns.SensorViewStable, "not a package");
 
             int result = standIns.RunForResult("--quiet-mode", "--install-transporter");
 

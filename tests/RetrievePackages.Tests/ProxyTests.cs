@@ -37,7 +37,7 @@ namespace RetrievePackages.Tests
                 "--proxy-username", "installer", "--proxy-password", "secret", "--quiet-mode"));
 
             string authorization = "Proxy-Authorization: Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("installer:secret"));
-            Assert.StartsWith("GET http://fota.invalid/v1/updates/SensorView/Stable/svsetup/app_package/latest/SensorView.Installer-stable.msi ", requests[0]);
+            Assert.StartsWith("GET http://fota.invalid" + StandIns.SensorViewStable + " ", requests[0]);
             Assert.DoesNotContain(authorization, requests[0]);
             Assert.Contains(authorization, requests[requests.Count - 1]);
             Assert.Contains(StandIns.SensorViewProductCode, standIns.InstalledProducts);

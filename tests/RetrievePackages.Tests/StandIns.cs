@@ -17,6 +17,8 @@ namespace RetrievePackages.Tests
 #else
         private const string Configuration = "Release";
 #endif
+        public const string SensorViewStable = "/v1/updates/SensorView/Stable/svsetup/app_package/latest/SensorView.Installer-stable.msi";
+        public const string TransporterStable = "/v1/updates/odin/Stable/Transporter/app_package/latest/Transporter.msi";
         public const string SensorViewProductCode = "{6A0F4C3E-2B1D-4E8A-9C7B-5D3E1F2A4B6C}";
         public const string TransporterProductCode = "{0E7D9B2A-4C6F-4A1E-8B3D-2F5C7A9E1D40}";
 

@@ -6,9 +6,6 @@ namespace RetrievePackages.Tests
 {
     public class UninstallTests : IDisposable
     {
-        private const string SensorViewStable = "/v1/updates/SensorView/Stable/svsetup/app_package/latest/SensorView.Installer-stable.msi";
-        private const string TransporterStable = "/v1/updates/odin/Stable/Transporter/app_package/latest/Transporter.msi";
-
         private readonly StandIns standIns = new StandIns();
 
         public void Dispose() => standIns.Dispose();
@@ -16,8 +13,8 @@ namespace RetrievePackages.Tests
         [Fact]
         public void RemovesSensorViewAndTransporter()
         {
-            standIns.Serve(SensorViewStable, StandIns.StandInMsi("SensorView.msi"));
-            standIns.Serve(TransporterStable, StandIns.StandInMsi("Transporter.msi"));
+            standIns.Serve(StandIns.SensorViewStable, StandIns.StandInMsi("SensorView.msi"));
+            standIns.Serve(StandIns.TransporterStable, StandIns.StandInMsi("Transporter.msi"));
             Assert.Equal(0, standIns.Run("--install-transporter", "--quiet-mode"));
 
             Assert.Equal(0, standIns.Run("--uninstall", "--uninstall-transporter", "--quiet-mode"));
@@ -35,8 +32,8 @@ namespace RetrievePackages.Tests
         [Fact]
         public void AnInstallCanRemoveTransporterAndKeepSensorView()
         {
-            standIns.Serve(SensorViewStable, StandIns.StandInMsi("SensorView.msi"));
-            standIns.Serve(TransporterStable, StandIns.StandInMsi("Transporter.msi"));
+            standIns.Serve(StandIns.SensorViewStable, StandIns.StandInMsi("SensorView.msi"));
+            standIns.Serve(StandIns.TransporterStable, StandIns.StandInMsi("Transporter.msi"));
             Assert.Equal(0, standIns.Run("--install-transporter", "--quiet-mode"));
 
             Assert.Equal(0, standIns.Run("--uninstall-transporter", "--quiet-mode"));
