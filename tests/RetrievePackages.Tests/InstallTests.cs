@@ -30,6 +30,35 @@ namespace RetrievePackages.Tests
             Assert.Contains(StandIns.SensorViewProductCode, standIns.InstalledProducts);
         }
 
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void WithoutALogFileTheLogIsRetrievePackagesLogInTheFolderGivenOrTheCurrentOne(bool giveTheFolder)
+        {
+            standIns.Serve(StandIns.SensorViewStable, StandIns.StandInMsi("SensorView.msi"));
+            standIns.LogLocation = giveTheFolder ? standIns.Work : null;
+
+            Assert.Equal(0, standIns.Run("--quiet-mode"));
+
+            Assert.Contains("Success: Installing SensorView product using msiexec returned exit code 0", standIns.Log);
+            Assert.Contains("msiexec /i", File.ReadAllText(Path.Combine(standIns.Work, "SensorViewInstallation.log")));
+            Assert.Contains(StandIns.SensorViewProductCode, standIns.InstalledProducts);
+        }
+
+        [Fact]
+        public void MsiexecLogsBesideALogFileNamedOtherwiseAndNotIntoIt()
+        {
+            standIns.Serve(StandIns.SensorViewStable, StandIns.StandInMsi("SensorView.msi"));
+            standIns.LogLocation = Path.Combine(standIns.Work, "install.log");
+
+            Assert.Equal(0, standIns.Run("--quiet-mode"));
+
+            string log = File.ReadAllText(standIns.LogLocation);
+            Assert.StartsWith("Retrieving SensorView package...", log);
+            Assert.Contains("/L*v \"" + Path.Combine(standIns.Work, "SensorViewInstallation.log") + "\"", log);
+            Assert.Contains("msiexec /i", File.ReadAllText(Path.Combine(standIns.Work, "SensorViewInstallation.log")));
+        }
+
         [Fact]
         public void InstallsTransporterBesideSensorViewWithTheChosenFeaturesAndSite()
         {

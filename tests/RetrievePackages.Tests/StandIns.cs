@@ -4,6 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 
+// RetrievePackages ends other copies of itself once three run at once, so runs go one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace RetrievePackages.Tests
 {
     /// <summary>
@@ -34,12 +37,15 @@ namespace RetrievePackages.Tests
             Directory.CreateDirectory(Work);
             // Until Serve starts the FOTA stand-in, downloads find nothing served.
             FotaServerUrl = "http://127.0.0.1:1";
+            LogLocation = LogPath;
         }
 
         public string Work => Path.Combine(dir, "work");
         public string Products => Path.Combine(dir, "products");
         public string LogPath => Path.Combine(Work, "RetrievePackages.log");
         public string FotaServerUrl { get; set; }
+        /// <summary>What --log-location is given; null leaves the option out.</summary>
+        public string LogLocation { get; set; }
 
         public string Log => File.ReadAllText(LogPath);
 
@@ -85,7 +91,7 @@ namespace RetrievePackages.Tests
         private int Start(string[] programs, string[] args, out string output)
         {
             var start = new ProcessStartInfo("mono") { WorkingDirectory = Work, RedirectStandardOutput = true };
-            foreach (string arg in programs.Concat(new[] { "--log-location", LogPath }).Concat(args))
+            foreach (string arg in programs.Concat(LogLocation == null ? new string[0] : new[] { "--log-location", LogLocation }).Concat(args))
             {
                 start.ArgumentList.Add(arg);
             }

@@ -16,6 +16,7 @@ namespace RetrievePackages
 
 		private static int Main(string[] args)
 		{
+			int exitCode = 0;
 			try
 			{
 				var parserResult = Parser.Default.ParseArguments<Options>(args);
@@ -23,6 +24,10 @@ namespace RetrievePackages
 				parserResult
 					.WithParsed(options =>
 					{
+						if (string.IsNullOrEmpty(options.LogPath) || Directory.Exists(options.LogPath))
+						{
+							options.LogPath = Path.Combine(options.LogPath ?? "", "RetrievePackages.log");
+						}
 						StreamWriter sw = new StreamWriter(options.LogPath) { AutoFlush = true };
 						Console.SetOut(sw);
 						Console.SetError(sw);
@@ -64,9 +69,10 @@ namespace RetrievePackages
 						{
 							Console.WriteLine(e);
 						}
+						exitCode = es.IsHelp() || es.IsVersion() ? 0 : 1;
 					});
 
-				return 0;
+				return exitCode;
 			}
 			catch (Exception ex)
 			{
@@ -131,13 +137,13 @@ namespace RetrievePackages
 						File.Delete(DownloadedFileName);
 					}
 
-					var proc = Process.GetProcessesByName("RetrievePackages.exe");
+					var proc = Process.GetProcessesByName("RetrievePackages");
 
 					if (proc.Length > 2)
 					{
 						foreach (var p in proc)
 						{
-							if (p != Process.GetCurrentProcess())
+							if (p.Id != Process.GetCurrentProcess().Id)
 							{
 								p.Kill();
 							}
@@ -298,12 +304,12 @@ namespace RetrievePackages
 					  (options.InstallPlugins ? "ENABLE_FEATURE_PLUGINS=1 " : "") +
 					  (options.UninstallPlugins ? "ENABLE_FEATURE_PLUGINS=0 " : "") +
 					  "ARPSYSTEMCOMPONENT=1 " +
-					  "/L*v \"" + options.LogPath.Replace("RetrievePackages", "SensorViewInstallation") + "\" ";
+					  "/L*v \"" + (options.LogPath.Contains("RetrievePackages") ? options.LogPath.Replace("RetrievePackages", "SensorViewInstallation") : Path.Combine(Path.GetDirectoryName(options.LogPath), "SensorViewInstallation.log")) + "\" ";
 				}
 				else if (product.ToLower() == "transporter")
 				{
 					args = "INSTALLFOLDER=\"" + (options?.DestinationLocation ?? Constants.DefaultCompanyFolder).Replace("\"", "\"\"") + "\\Transporter\" " +
-						"/L*v \"" + options.LogPath.Replace("RetrievePackages", "TransporterInstallation") + "\" ";
+						"/L*v \"" + (options.LogPath.Contains("RetrievePackages") ? options.LogPath.Replace("RetrievePackages", "TransporterInstallation") : Path.Combine(Path.GetDirectoryName(options.LogPath), "TransporterInstallation.log")) + "\" ";
 				}
 				args += "SSLCERT=" + (options.QuietMode ? "1" : "0") + " ";
 
