@@ -28,8 +28,6 @@ namespace WizardBA
             // work from other threads must be marshalled through it.
             Dispatcher = Dispatcher.CurrentDispatcher;
 
-            Engine.Detect(); // Detect and configure bundle state variables
-
             // Init models and view models
             Model = new BootstrapperApplicationModel(this);
             try
@@ -39,6 +37,7 @@ namespace WizardBA
                 Model.BootstrapperApplication.DetectRelatedBundle += Model.DetectRelatedBundle;
                 Model.BootstrapperApplication.DetectPriorBundle += Model.DetectRelatedBundle;
                 Model.BootstrapperApplication.DetectUpdate += Model.DetectRelatedBundle;
+                Engine.Detect(); // Detect and configure bundle state variables
                 // Any display other than Full or Passive counts as quiet, so a passive run still
                 // takes the UI path.
                 Model.QuietMode = (Command.Display == Display.Full || Command.Display == Display.Passive) ? false : true;

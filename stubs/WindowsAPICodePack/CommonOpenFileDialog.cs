@@ -11,7 +11,7 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         Cancel
     }
 
-    public class CommonOpenFileDialog
+    public class CommonOpenFileDialog : System.IDisposable
     {
         public bool EnsureReadOnly { get; set; }
         public bool IsFolderPicker { get; set; }
@@ -32,6 +32,10 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
                 FileName = dialog.SelectedPath;
                 return CommonFileDialogResult.Ok;
             }
+        }
+
+        public void Dispose()
+        {
         }
     }
 }

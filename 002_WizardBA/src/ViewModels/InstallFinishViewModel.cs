@@ -230,15 +230,22 @@ namespace WizardBA.ViewModels
             string sourceWindowsLogsFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Windows) + "\\Logs\\";
             string destDismLog = Model.GetBurnVariable("WixBundleLog_InstallIIS").Replace(".log", "_dism.log");
             string destCbsLog = Model.GetBurnVariable("WixBundleLog_InstallIIS").Replace(".log", "_CBS.log");
-            // Existing copies are kept. File.Copy throws if a source log is missing, and nothing
-            // here catches it.
-            if (!File.Exists(destDismLog))
+            // Existing copies are kept. A source log that is missing or locked is logged and not
+            // copied.
+            try
             {
-                File.Copy(sourceWindowsLogsFolder + "DISM\\dism.log", destDismLog);
+                if (!File.Exists(destDismLog))
+                {
+                    File.Copy(sourceWindowsLogsFolder + "DISM\\dism.log", destDismLog);
+                }
+                if (!File.Exists(destCbsLog))
+                {
+                    File.Copy(sourceWindowsLogsFolder + "CBS\\CBS.log", destCbsLog);
+                }
             }
-            if (!File.Exists(destCbsLog))
+            catch (Exception ex)
             {
-                File.Copy(sourceWindowsLogsFolder + "CBS\\CBS.log", destCbsLog);
+                Model.LogMessage(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel.Error, ex.ToString());
             }
         }
 
@@ -341,6 +348,7 @@ namespace WizardBA.ViewModels
             {
                 case InstallViewModel.InstallMode.Install:
                 case InstallViewModel.InstallMode.Modify:
+                case InstallViewModel.InstallMode.Repair:
                     // Cleared so a help link or error code from an earlier result does not linger.
                     UrlReference = "";
                     ErrorMessage = "";
@@ -357,7 +365,7 @@ namespace WizardBA.ViewModels
                             ResultTitle = "Installation Wizard Complete";
                             AdditionalMessage = "When SensorView loads, the default account is administrator/admin. Please ensure you change the password as well as updating your email information for the Administrator account.";
                         }
-                        else if (Mode == InstallViewModel.InstallMode.Modify)
+                        else
                         {
                             ResultTitle = "Mainentenance Wizard Complete";
                             AdditionalMessage = "";
@@ -365,7 +373,7 @@ namespace WizardBA.ViewModels
                     }
                     else
                     {
-                        ResultTitle = "Mainentenance Wizard Failed";
+                        ResultTitle = Mode == InstallViewModel.InstallMode.Install ? "Installation Wizard Failed" : "Mainentenance Wizard Failed";
                         AdditionalMessage = "Installer Log Location: \"" + logLocation + "\"";
                         if (Model.RestartRequired)
                         {
@@ -426,7 +434,6 @@ namespace WizardBA.ViewModels
                     }
                     break;
                 case InstallViewModel.InstallMode.Remove:
-                    // Only Install, Modify and Remove have cases here.
                     if (finalResult == 0)
                     {
                         ResultTitle = "Uninstall Complete";

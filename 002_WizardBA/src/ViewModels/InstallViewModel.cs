@@ -707,8 +707,8 @@ namespace WizardBA.ViewModels
         /// <summary>
         /// Deletes files in LogLocation created more than MAXLOGFILEDAYS ago. For example, at noon
         /// on the 31st, files created before noon on the 1st go. The search is not recursive, and
-        /// the folder is removed only when no files remain. An IO exception here ends ApplyComplete
-        /// early through its catch, so the uninstall-entry steps after it do not run.
+        /// the folder is removed only when no files remain. ApplyComplete logs an IO exception from
+        /// here and carries on.
         /// </summary>
         private void DeleteOldLogFiles()
         {
@@ -894,7 +894,7 @@ namespace WizardBA.ViewModels
                 {
                     Model.LogMessage(LogLevel.Error, ex.ToString());
                 }
-            }, () => this.CurrentPage != Pages.Welcome || this.CurrentPage != Pages.ModifyWelcome || this.CurrentPage == Pages.Progress);
+            }, () => this.CurrentPage != Pages.Welcome && this.CurrentPage != Pages.ModifyWelcome && this.CurrentPage != Pages.Progress);
             // In the maintenance flow, Modify moves to feature selection, where the Modify command
             // takes over and Next is disabled. Remove confirms and plans the uninstall. Repair
             // does nothing here. The install flow moves forward one page at a time.
@@ -1403,7 +1403,14 @@ namespace WizardBA.ViewModels
         {
             try
             {
-                DeleteOldLogFiles();
+                try
+                {
+                    DeleteOldLogFiles();
+                }
+                catch (Exception ex)
+                {
+                    Model.LogMessage(LogLevel.Error, ex.ToString());
+                }
                 if (this.Model.FinalResult == 0)
                 {
                     this.Model.FinalResult = e.Status;
@@ -1441,10 +1448,13 @@ namespace WizardBA.ViewModels
                 {
                     this.Model.PackagesInstalling.Clear();
                     this.Model.Package = "";
-                    // With these values, the next Install plan takes the main-package branch of
-                    // PlanPackageBegin, not the prerequisite branch.
+                    // With these values, the next Install plan installs IIS if this pass installed
+                    // only the framework and IIS is still missing, else takes the main-package branch.
+                    if (this.Model.GetBurnVariable("InstallNETFramework") != "1")
+                    {
+                        this.Model.SetBurnVariable("IISFeatures", "1");
+                    }
                     this.Model.SetBurnVariable("InstallNETFramework", "0");
-                    this.Model.SetBurnVariable("IISFeatures", "1");
                     // Returns before the uninstall-entry steps. They run on the later apply
                     // instead.
                     GetFirstPage();
@@ -1463,6 +1473,7 @@ namespace WizardBA.ViewModels
                         RegistryKey Uninstkey = uninstallProgramsListSW.OpenSubKey(subKey);
                         Object displayName = Uninstkey.GetValue("DisplayName", "", RegistryValueOptions.None);
                         Object displayVersion = Uninstkey.GetValue("DisplayVersion", "", RegistryValueOptions.None);
+                        Uninstkey.Close();
                         if (subKey != Model.GetBurnVariable("WixBundleProviderKey") && displayName.ToString() == Model.GetBurnVariable("WixBundleName"))
                         {
                             uninstallProgramsListSW.DeleteSubKey(subKey);
@@ -1488,10 +1499,9 @@ namespace WizardBA.ViewModels
                         Object systemComponent = Uninstkey.GetValue("SystemComponent", "", RegistryValueOptions.None);
                         if (displayName.ToString() == "SensorView" && systemComponent.ToString() == "")
                         {
-                            Uninstkey.CreateSubKey("SystemComponent", true);
                             Uninstkey.SetValue("SystemComponent", 1, RegistryValueKind.DWord);
-                            Uninstkey.Close();
                         }
+                        Uninstkey.Close();
                     }
 
                     uninstallProgramsListSW.Close();

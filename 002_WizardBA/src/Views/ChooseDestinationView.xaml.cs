@@ -49,6 +49,7 @@ namespace WizardBA.Views
                 DestinationLocation.Text = dialog.FileName;
                 viewModel.DestinationLocation = dialog.FileName;
             }
+            dialog.Dispose();
         }
     }
 }

@@ -60,8 +60,12 @@ namespace WizardBA.Views
         private void LBSitesList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // Copies the chosen row's name, IP and port into the view model for the rest of the
-            // wizard.
+            // wizard. A cleared selection keeps the last choice.
             SitesListItem site = (SitesListItem)LBSitesList.SelectedItem;
+            if (site == null)
+            {
+                return;
+            }
             viewModel.SelectedSiteName = site.SiteName;
             viewModel.SelectedSiteIP = site.IP;
             viewModel.SelectedSitePort = site.Port;
