@@ -304,12 +304,12 @@ namespace RetrievePackages
 					  (options.InstallPlugins ? "ENABLE_FEATURE_PLUGINS=1 " : "") +
 					  (options.UninstallPlugins ? "ENABLE_FEATURE_PLUGINS=0 " : "") +
 					  "ARPSYSTEMCOMPONENT=1 " +
-					  "/L*v \"" + (options.LogPath.Contains("RetrievePackages") ? options.LogPath.Replace("RetrievePackages", "SensorViewInstallation") : Path.Combine(Path.GetDirectoryName(options.LogPath), "SensorViewInstallation.log")) + "\" ";
+					  "/L*v \"" + MsiexecLogPath(options, "SensorViewInstallation") + "\" ";
 				}
 				else if (product.ToLower() == "transporter")
 				{
 					args = "INSTALLFOLDER=\"" + (options?.DestinationLocation ?? Constants.DefaultCompanyFolder).Replace("\"", "\"\"") + "\\Transporter\" " +
-						"/L*v \"" + (options.LogPath.Contains("RetrievePackages") ? options.LogPath.Replace("RetrievePackages", "TransporterInstallation") : Path.Combine(Path.GetDirectoryName(options.LogPath), "TransporterInstallation.log")) + "\" ";
+						"/L*v \"" + MsiexecLogPath(options, "TransporterInstallation") + "\" ";
 				}
 				args += "SSLCERT=" + (options.QuietMode ? "1" : "0") + " ";
 
@@ -338,6 +338,15 @@ namespace RetrievePackages
 				File.Delete(DownloadedFileName);
 				throw new Exception(product + " failed to install.", ex);
 			}
+		}
+
+		/// <summary>
+		/// msiexec's log for a step: the program's log path with "RetrievePackages" replaced by the
+		/// step's name, or, when the path lacks it, "<name>.log" beside the program's log.
+		/// </summary>
+		private static string MsiexecLogPath(Options options, string name)
+		{
+			return options.LogPath.Contains("RetrievePackages") ? options.LogPath.Replace("RetrievePackages", name) : Path.Combine(Path.GetDirectoryName(options.LogPath), name + ".log");
 		}
 
 		/// <summary>

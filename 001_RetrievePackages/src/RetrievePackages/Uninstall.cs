@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.IO;
 using WindowsInstaller;
 
 namespace RetrievePackages
@@ -28,7 +27,7 @@ namespace RetrievePackages
 					Process proc = new Process();
 					proc.StartInfo.FileName = "msiexec";
 					proc.StartInfo.Arguments = "/x " + productCode + " /quiet " +
-						"/L*v \"" + (options.LogPath.Contains("RetrievePackages") ? options.LogPath.Replace("RetrievePackages", product + "Uninstallation") : Path.Combine(Path.GetDirectoryName(options.LogPath), product + "Uninstallation.log")) + "\"";
+						"/L*v \"" + MsiexecLogPath(options, product + "Uninstallation") + "\"";
 					Console.WriteLine("Msiexec launched with args: " + proc.StartInfo.Arguments);
 					proc.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 					proc.Start();
