@@ -13,21 +13,16 @@ namespace RetrievePackages
 		{
 			get
 			{
-				var host = Hostname;
-				var port = Port;
-				var username = Username;
-				var password = Password;
-
-				var ep = new Uri(string.Format(System.Convert.ToString(string.IsNullOrEmpty(port) ? "http://{0}" : "http://{0}:{1}"), host, port));
+				var proxyUri = new Uri(string.Format(string.IsNullOrEmpty(Port) ? "http://{0}" : "http://{0}:{1}", Hostname, Port));
 
 
-				NetworkCredential cc = null;
-				if (!String.IsNullOrEmpty(username))
+				NetworkCredential credentials = null;
+				if (!String.IsNullOrEmpty(Username))
 				{
-					cc = new NetworkCredential(username, password);
+					credentials = new NetworkCredential(Username, Password);
 				}
 
-				return new WebProxy(ep, false, null, cc);
+				return new WebProxy(proxyUri, false, null, credentials);
 			}
 		}
 		public static bool UseProxy => !string.IsNullOrEmpty(Hostname);
