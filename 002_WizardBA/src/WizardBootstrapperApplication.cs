@@ -40,7 +40,7 @@ namespace WizardBA
                 Engine.Detect(); // Detect and configure bundle state variables
                 // Any display other than Full or Passive counts as quiet, so a passive run still
                 // takes the UI path.
-                Model.QuietMode = (Command.Display == Display.Full || Command.Display == Display.Passive) ? false : true;
+                Model.QuietMode = !(Command.Display == Display.Full || Command.Display == Display.Passive);
 
                 // Get output of burn variable (detect array, etc...) before Engine exits
                 var timeout = DateTime.Now;
@@ -93,7 +93,7 @@ namespace WizardBA
                         else if (valueCommand.Length == 1)
                         {
                             // Validation for command
-                            string actionCmd = valueCommand[0].TrimStart(new[] { '/' }); ;
+                            string actionCmd = valueCommand[0].TrimStart(new[] { '/' });
                             // A bare switch must name the action Burn already parsed, e.g.
                             // "/install" for Install. Any other switch turns the action into
                             // Unknown.

@@ -126,8 +126,7 @@ namespace WizardBA.Models
         {
             // Requires WindowHandle to have been set to a WPF window's handle beforehand.
             var source = HwndSource.FromHwnd(WindowHandle);
-            var window = source.RootVisual as Window;
-            return window;
+            return source.RootVisual as Window;
         }
         public void PlanAction(LaunchAction action)
         {
@@ -153,8 +152,7 @@ namespace WizardBA.Models
             // exception.
             try
             {
-                var value = BootstrapperApplication.Engine.StringVariables[variableName];
-                return value;
+                return BootstrapperApplication.Engine.StringVariables[variableName];
             }
             catch
             {

@@ -60,12 +60,12 @@ namespace WizardBA.ViewModels
         {
             // Anything other than exactly "1", including null, counts as online. It is read on
             // every get.
-            get { return Model.GetBurnVariable("OfflineInstall") == "1" ? false : true; }
+            get { return Model.GetBurnVariable("OfflineInstall") != "1"; }
         }
 
         public bool OfflineInstaller
         {
-            get { return Model.GetBurnVariable("OfflineInstall") == "1" ? true : false; }
+            get { return Model.GetBurnVariable("OfflineInstall") == "1"; }
         }
 
         public InstallReadyViewModel(BootstrapperApplicationModel model)

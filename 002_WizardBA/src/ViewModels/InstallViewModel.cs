@@ -764,7 +764,7 @@ namespace WizardBA.ViewModels
             this.Model.Aggregator.GetEvent<InstallModeChangedEvent>().Subscribe(InstallModeChanged);
 
             // The Transporter option is hidden only when OfflineInstall is exactly "1".
-            this.modifyWelcomeViewModel.TransporterFeatureFlag = (Model.GetBurnVariable("OfflineInstall") == "1") ? false : true;
+            this.modifyWelcomeViewModel.TransporterFeatureFlag = Model.GetBurnVariable("OfflineInstall") != "1";
 
             // After confirmation, planning starts, and PlanComplete then starts apply by itself. A
             // refusal has already cancelled inside InstallationPrompt. Back is disabled so the
@@ -958,7 +958,7 @@ namespace WizardBA.ViewModels
                                 // EnableTransporter made on earlier pages are picked up. Exactly
                                 // "1" for offline, or "0" for EnableTransporter, hides the
                                 // Transporter line.
-                                this.installReadyViewModel.TransporterFeatureFlag = (model.GetBurnVariable("OfflineInstall") == "1" || model.GetBurnVariable("EnableTransporter") == "0") ? false : true;
+                                this.installReadyViewModel.TransporterFeatureFlag = !(model.GetBurnVariable("OfflineInstall") == "1" || model.GetBurnVariable("EnableTransporter") == "0");
                                 this.CurrentPage = Pages.InstallReady;
                                 this.CurrentView = installReadyView;
                                 this.InstallReady = true;
@@ -1466,14 +1466,12 @@ namespace WizardBA.ViewModels
                 if (this.Model.RelatedBundleInstalled)
                 {
                     // Remove SensorViewBootstrapper entry from Add/Remove Programs on new installs/upgrades/removals
-                    RegistryKey uninstallProgramsListSW = Registry.LocalMachine;
-                    uninstallProgramsListSW = uninstallProgramsListSW.OpenSubKey("SOFTWARE\\WOW6432Node\\Microsoft\\Windows\\CurrentVersion\\Uninstall", true);
+                    RegistryKey uninstallProgramsListSW = Registry.LocalMachine.OpenSubKey("SOFTWARE\\WOW6432Node\\Microsoft\\Windows\\CurrentVersion\\Uninstall", true);
                     foreach (string subKey in uninstallProgramsListSW.GetSubKeyNames())
                     {
-                        RegistryKey Uninstkey = uninstallProgramsListSW.OpenSubKey(subKey);
-                        Object displayName = Uninstkey.GetValue("DisplayName", "", RegistryValueOptions.None);
-                        Object displayVersion = Uninstkey.GetValue("DisplayVersion", "", RegistryValueOptions.None);
-                        Uninstkey.Close();
+                        RegistryKey uninstallKey = uninstallProgramsListSW.OpenSubKey(subKey);
+                        Object displayName = uninstallKey.GetValue("DisplayName", "", RegistryValueOptions.None);
+                        uninstallKey.Close();
                         if (subKey != Model.GetBurnVariable("WixBundleProviderKey") && displayName.ToString() == Model.GetBurnVariable("WixBundleName"))
                         {
                             uninstallProgramsListSW.DeleteSubKey(subKey);
@@ -1490,18 +1488,17 @@ namespace WizardBA.ViewModels
                 if(Int32.Parse(this.Model.GetBurnVariable("IISFeatures")) == 1 && this.Mode != InstallMode.Remove && this.Model.FinalResult != 0)
                 {
                     // Remove SensorView entry from Add/Remove Programs on failed upgrade                    
-                    RegistryKey uninstallProgramsListSW = Registry.LocalMachine;
-                    uninstallProgramsListSW = uninstallProgramsListSW.OpenSubKey("SOFTWARE\\WOW6432Node\\Microsoft\\Windows\\CurrentVersion\\Uninstall", true);
+                    RegistryKey uninstallProgramsListSW = Registry.LocalMachine.OpenSubKey("SOFTWARE\\WOW6432Node\\Microsoft\\Windows\\CurrentVersion\\Uninstall", true);
                     foreach (string subKey in uninstallProgramsListSW.GetSubKeyNames())
                     {
-                        RegistryKey Uninstkey = uninstallProgramsListSW.OpenSubKey(subKey, true);
-                        Object displayName = Uninstkey.GetValue("DisplayName", "", RegistryValueOptions.None);
-                        Object systemComponent = Uninstkey.GetValue("SystemComponent", "", RegistryValueOptions.None);
+                        RegistryKey uninstallKey = uninstallProgramsListSW.OpenSubKey(subKey, true);
+                        Object displayName = uninstallKey.GetValue("DisplayName", "", RegistryValueOptions.None);
+                        Object systemComponent = uninstallKey.GetValue("SystemComponent", "", RegistryValueOptions.None);
                         if (displayName.ToString() == "SensorView" && systemComponent.ToString() == "")
                         {
-                            Uninstkey.SetValue("SystemComponent", 1, RegistryValueKind.DWord);
+                            uninstallKey.SetValue("SystemComponent", 1, RegistryValueKind.DWord);
                         }
-                        Uninstkey.Close();
+                        uninstallKey.Close();
                     }
 
                     uninstallProgramsListSW.Close();

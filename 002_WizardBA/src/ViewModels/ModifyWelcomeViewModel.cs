@@ -10,7 +10,7 @@ namespace WizardBA.ViewModels
         public BootstrapperApplicationModel Model { get; set; }
 
         private InstallViewModel.InstallMode mode;
-        private string installUpdateChannel = "Stable";
+        private string modifyUpdateChannel = "Stable";
         private string transporterChannel = "Stable";
         private bool transporterFeatureFlag = true;
         private IEventAggregator _ea;
@@ -37,17 +37,17 @@ namespace WizardBA.ViewModels
 
         public string ModifyUpdateChannel
         {
-            get { return installUpdateChannel; }
+            get { return modifyUpdateChannel; }
             set
             {
                 // The "Stable" default is never pushed to Burn; only a change writes the variable.
-                if (installUpdateChannel != value)
+                if (modifyUpdateChannel != value)
                 {
-                    installUpdateChannel = value;
+                    modifyUpdateChannel = value;
                     RaisePropertyChanged("ModifyUpdateChannel");
                     // InstallReadyViewModel writes the same "UpdateChannel" variable, so whichever
                     // setter runs last wins.
-                    Model.SetBurnVariable("UpdateChannel", installUpdateChannel);
+                    Model.SetBurnVariable("UpdateChannel", modifyUpdateChannel);
                 }
             }
         }
@@ -84,12 +84,12 @@ namespace WizardBA.ViewModels
         {
             // Anything other than exactly "1", including null, counts as online. It is read fresh
             // each time and raises no change notification.
-            get { return Model.GetBurnVariable("OfflineInstall") == "1" ? false : true; }
+            get { return Model.GetBurnVariable("OfflineInstall") != "1"; }
         }
 
         public bool OfflineInstaller
         {
-            get { return Model.GetBurnVariable("OfflineInstall") == "1" ? true : false; }
+            get { return Model.GetBurnVariable("OfflineInstall") == "1"; }
         }
 
         public void SetMode(InstallViewModel.InstallMode value)

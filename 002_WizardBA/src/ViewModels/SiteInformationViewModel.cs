@@ -95,25 +95,23 @@ namespace WizardBA.ViewModels
 
         public void FindInstalledWebApp()
         {
+            Model.LogMessage(LogLevel.Standard, "Accessing IIS server");
+            foreach (var site in serverManager.Sites)
             {
-                Model.LogMessage(LogLevel.Standard, "Accessing IIS server");
-                foreach (var x in serverManager.Sites)
+                foreach (var application in site.Applications)
                 {
-                    foreach (var y in x.Applications)
+                    Model.LogMessage(LogLevel.Standard, string.Format("ApplicationPool Name: {0}", application.ApplicationPoolName));
+                    // Pool names are compared with case-sensitive ordinal equality.
+                    if (application.ApplicationPoolName.Equals("SensorViewAppPool"))
                     {
-                        Model.LogMessage(LogLevel.Standard, string.Format("ApplicationPool Name: {0}", y.ApplicationPoolName));
-                        // Pool names are compared with case-sensitive ordinal equality.
-                        if (y.ApplicationPoolName.Equals("SensorViewAppPool"))
-                        {
-                            SelectedSiteName = x.Name;
-                            // Only the site's first binding supplies the address and port.
-                            SelectedSiteIP = x.Bindings[0].EndPoint.Address.ToString();
-                            SelectedSitePort = x.Bindings[0].EndPoint.Port.ToString();
-                            // This leaves only the applications loop and the remaining sites are
-                            // still scanned, so the last site with an application in this pool
-                            // decides the values.
-                            break;
-                        }
+                        SelectedSiteName = site.Name;
+                        // Only the site's first binding supplies the address and port.
+                        SelectedSiteIP = site.Bindings[0].EndPoint.Address.ToString();
+                        SelectedSitePort = site.Bindings[0].EndPoint.Port.ToString();
+                        // This leaves only the applications loop and the remaining sites are
+                        // still scanned, so the last site with an application in this pool
+                        // decides the values.
+                        break;
                     }
                 }
             }
