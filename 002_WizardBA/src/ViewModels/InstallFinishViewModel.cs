@@ -321,11 +321,11 @@ namespace WizardBA.ViewModels
             ResultMessage = resmsg;
         }
 
-    /// <summary>
-    /// The general message is set first; the package-specific branches below then overwrite
-    /// ResultMessage where they have more to say.
-    /// </summary>
-    private void SetFinishViewText()
+        /// <summary>
+        /// The general message is set first; the package-specific branches below then overwrite
+        /// ResultMessage where they have more to say.
+        /// </summary>
+        private void SetFinishViewText()
         {
             // Cached so the Mode setter can tell whether this result has already been shown.
             finalResult = Model.FinalResult;
