@@ -230,8 +230,8 @@ namespace WizardBA.ViewModels
             string sourceWindowsLogsFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Windows) + "\\Logs\\";
             string destDismLog = Model.GetBurnVariable("WixBundleLog_InstallIIS").Replace(".log", "_dism.log");
             string destCbsLog = Model.GetBurnVariable("WixBundleLog_InstallIIS").Replace(".log", "_CBS.log");
-            // Existing copies are kept. A source log that is missing or locked is logged and not
-            // copied.
+            // Existing copies are kept. A copy that fails, say of a missing or locked source log,
+            // is logged, and the copy after it is skipped.
             try
             {
                 if (!File.Exists(destDismLog))
